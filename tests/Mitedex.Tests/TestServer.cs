@@ -1,0 +1,38 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Threading;
+using mitedex.stubs;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The stand-in data server at the tests' DataServer address, on a temporary copy of its shipped data
+class TestServer : IDisposable
+{
+    public readonly string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    readonly DataServer server;
+
+    public TestServer()
+    {
+        Directory.CreateDirectory(Folder);
+        foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")))
+        {
+            File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
+        }
+        server = new DataServer(ConfigurationManager.AppSettings["DataServer"], Folder);
+        new Thread(server.Serve) { IsBackground = true }.Start();
+    }
+
+    public string[] Rows(string Table)
+    {
+        string file = Path.Combine(Folder, Table + ".txt");
+        return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+    }
+
+    public void Dispose()
+    {
+        server.Stop();
+        Directory.Delete(Folder, true);
+    }
+}
