@@ -88,7 +88,7 @@ namespace mitedex
 
             //reading frm csvfile
             List<Bank> NewRecords = CSV.ReadCSV(FilePath, BankAccount);
-            while(!completed[0] && !completed[1] && !completed[2])
+            while(!(completed[0] && completed[1] && completed[2]))
             {
                 System.Threading.Thread.Sleep(1000);
             }
@@ -112,7 +112,7 @@ namespace mitedex
             getExisting.AccountType = BankAccount;
             getData();
 
-            while (!completed[0] && !completed[1] && !completed[2])
+            while (!(completed[0] && completed[1] && completed[2]))
             {
                 System.Threading.Thread.Sleep(1000);
             }
@@ -610,6 +610,7 @@ namespace mitedex
             {
                 Console.WriteLine("Invoices: " + invoices.Count);
                 //invoice list returned empty
+                SaveCompleted(getExisting.Result.RowsInserted.ToString());
             }
         }
 
@@ -662,7 +663,7 @@ namespace mitedex
                 if ((InsertID != null))
                 {
                     GeneralLedger GenLeg =
-                        new GeneralLedger(null, Invoice.InvoiceDate, "Invoice #" + Invoice.InvoiceID.ToString(),
+                        new GeneralLedger(null, Invoice.InvoiceDate, "Invoice #" + InsertID.ToString(),
                             Invoice.Description,
                             new decimal(-1) * Invoice.Amount, account.AccountType, InsertID);
                     GeneralLedger GenLeg2 =
@@ -712,7 +713,9 @@ namespace mitedex
             Console.WriteLine("Searching for previous bank records...");
             getSearch.RequestCompleted
                 += new UploadStringCompletedEventHandler(getSearch_RequestCompleted);
+            completed[3] = false;
             getSearch.Select();
+            while (!completed[3]) { System.Threading.Thread.Sleep(1000); }
 
             Console.WriteLine("Scanning blacklist items...");
             List<Bank> scanlist = new List<Bank>();
