@@ -31,6 +31,11 @@ public class AccountManagerTests
         return String.Join("; ", Banks.Select(b => (b.Description + " " + b.AccountReference + " " + b.Posted).Trim()));
     }
 
+    static string Lists()
+    {
+        return Rows(AccountManager.Assigned) + " / " + Rows(AccountManager.Unassigned);
+    }
+
     static string[] Columns(string[] Rows, params int[] Columns)
     {
         return Rows.Select(row => String.Join(" ", Columns.Select(c => row.Split('\t')[c]))).OrderBy(r => r, StringComparer.Ordinal).ToArray();
@@ -54,7 +59,7 @@ public class AccountManagerTests
         AccountManager.ImportComplete += (s, e) => imported.Set();
         AccountManager.Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statement.csv"), "1000");
         imported.WaitOne(30000);
-        string rows = Rows(AccountManager.Assigned) + " / " + Rows(AccountManager.Unassigned);
+        string rows = Lists();
         Assign();
         Return(rows, Save());
     }
@@ -86,12 +91,10 @@ public class AccountManagerTests
     {
         using (TestServer server = new TestServer())
         {
-            File.WriteAllLines(Path.Combine(server.Folder, "bank.txt"), new[]
-            {
+            server.Write("bank",
                 "1\t1000\t20261201\tAcme Trading payment\t250.00\t1250.00\t2000\tM\t\t",
                 "2\t1000\t20261101\tStationery\t-12.00\t1500.00\t5000\tA\t\t",
-                "3\t1000\t20261101\tBank charges\t-5.00\t1495.00\t5000\tM\t\t",
-            });
+                "3\t1000\t20261101\tBank charges\t-5.00\t1495.00\t5000\tM\t\t");
             // With no employer balance to bill, Save still ends in SaveCompleted
             Assert.Equal("Stationery 5000 A / Bank charges | 2", InFreshDomain(() => ImportAndSave(() => { })));
         }
@@ -102,15 +105,13 @@ public class AccountManagerTests
     {
         using (TestServer server = new TestServer())
         {
-            File.WriteAllLines(Path.Combine(server.Folder, "bank.txt"), new[]
-            {
+            server.Write("bank",
                 "1\t1000\t20261201\tAcme Trading payment\t250.00\t1250.00\t\t\t\t",
-                "2\t1000\t20261203\tStationery\t-40.00\t1205.00\t\t\t\t",
-            });
+                "2\t1000\t20261203\tStationery\t-40.00\t1205.00\t\t\t\t");
             Assert.Equal(" / Bank charges; Stationery", InFreshDomain(() =>
             {
                 AccountManager.Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statement.csv"), "1000", "20261201", "20261202");
-                Return(Rows(AccountManager.Assigned) + " / " + Rows(AccountManager.Unassigned));
+                Return(Lists());
             }));
         }
     }
@@ -120,17 +121,15 @@ public class AccountManagerTests
     {
         using (TestServer server = new TestServer())
         {
-            File.WriteAllLines(Path.Combine(server.Folder, "bank.txt"), new[]
-            {
+            server.Write("bank",
                 "1\t1000\t20261101\tStationery\t-12.00\t1500.00\t5000\tA\t\t",
-                "2\t1000\t20261102\tCourier\t-30.00\t1470.00\t\t\t\t",
-            });
+                "2\t1000\t20261102\tCourier\t-30.00\t1470.00\t\t\t\t");
             Assert.Equal(" / Courier", InFreshDomain(() =>
             {
                 AccountManager.GetExisting("1000");
                 // An account that is not in the loaded chart leaves the row where it is
                 AccountManager.ManualAssign(AccountManager.Unassigned[0], new ChartOfAccount { AccountNumber = "7777" });
-                Return(Rows(AccountManager.Assigned) + " / " + Rows(AccountManager.Unassigned));
+                Return(Lists());
             }));
         }
     }
@@ -140,7 +139,7 @@ public class AccountManagerTests
     {
         using (TestServer server = new TestServer())
         {
-            File.WriteAllLines(Path.Combine(server.Folder, "chartofaccount.txt"), new[] { "1000\tAsset", "5000\tExpense", "1000\tOther" });
+            server.Write("chartofaccount", "1000\tAsset", "5000\tExpense", "1000\tOther");
             Assert.Equal("1000 Asset, 5000 Expense", InFreshDomain(() =>
             {
                 ManualResetEvent refreshed = new ManualResetEvent(false);

@@ -30,6 +30,11 @@ class TestServer : IDisposable
         return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
     }
 
+    public void Write(string Table, params string[] Rows)
+    {
+        File.WriteAllLines(Path.Combine(Folder, Table + ".txt"), Rows);
+    }
+
     public void Dispose()
     {
         server.Stop();
