@@ -74,8 +74,9 @@ namespace mitedex
             getSearch.AccountType = BankAccount;
             bankaccount = BankAccount;
             filepath = FilePath;
+            getExisting = new Bank();
             // In Import mode, each select handler calls BeginImport, and that starts the import.
-            // The other overloads do not set this mode.
+            // The other overloads set GetExisting mode, so that an earlier Import is not run again.
             requesttype = AccountRequest.Import;
 
             getData();
@@ -84,6 +85,7 @@ namespace mitedex
         public static void Import(string FilePath, string BankAccount, string DateFrom, string DateTo)
         {
             getSearch.AccountType = BankAccount;
+            requesttype = AccountRequest.GetExisting;
             getData(DateFrom, DateTo);
 
             //reading frm csvfile
@@ -109,7 +111,9 @@ namespace mitedex
 
         public static void GetExisting(string BankAccount)
         {
+            getExisting = new Bank();
             getExisting.AccountType = BankAccount;
+            requesttype = AccountRequest.GetExisting;
             getData();
 
             while (!(completed[0] && completed[1] && completed[2]))
@@ -167,6 +171,9 @@ namespace mitedex
 
             if (assigned.Count > 0) { savelist.AddRange(assigned); }
             if (unassigned.Count > 0) { savelist.AddRange(unassigned); }
+            // The rows go to the server now, so a later Save does not insert them again.
+            assigned = new List<Bank>();
+            unassigned = new List<Bank>();
             // A fresh instance means only savenew_RequestCompleted is subscribed for this save,
             // not the select handlers.
             getExisting = new Bank();
@@ -193,9 +200,7 @@ namespace mitedex
                         existing.Count, NewRecords.Count);
                     Assign(CSV.Match(existing, NewRecords));
                     Console.WriteLine("Import Complete.");
-                    // Raised without a null check, so a handler must be attached to ImportComplete
-                    // before calling Import.
-                    ImportComplete(null, null);
+                    ImportComplete?.Invoke(null, null);
                 }
             }
         }
@@ -222,6 +227,12 @@ namespace mitedex
             // blacklist, 1 existing rows, 2 chart of accounts, 3 search, 4 employers, 5 ledger, 6
             // invoices. A fresh array clears the flags from any earlier run.
             completed = new bool[7];
+            // Fresh instances, so that no handler from an earlier load or save runs again.
+            // getExisting is renewed by the callers, before they set its filter.
+            getBlacklist = new BlackList();
+            chartofaccount = new ChartOfAccount();
+            employer = new Employer();
+            invoice = new Invoice();
 
             getBlacklist.RequestCompleted
                 += new UploadStringCompletedEventHandler(getBlacklist_RequestCompleted);
@@ -246,6 +257,11 @@ namespace mitedex
         private static void getData(string DateFrom, string DateTo)
         {
             completed = new bool[7];
+            getBlacklist = new BlackList();
+            chartofaccount = new ChartOfAccount();
+            getExisting = new Bank();
+            employer = new Employer();
+            invoice = new Invoice();
 
             getExisting.BookDateFrom = DateFrom;
             getExisting.BookDateTo = DateTo;
@@ -278,6 +294,10 @@ namespace mitedex
             // March 2024 becomes 20240305.
             string invdate = DateTime.Now.ToString("yyyyMMdd");
             Console.WriteLine("set invoice date '{0}'", invdate);
+            // Only this save's invoices and units are sent, so that earlier ones are neither
+            // saved nor posted again.
+            invoices = new List<Invoice>();
+            units = new List<Unit>();
 
             // Blocks the calling thread until ledger_RequestCompleted sets flag 5. The balances
             // below need the full ledger list.
@@ -339,9 +359,7 @@ namespace mitedex
                                      acc.Key.AccountNumber,
                                      invamount,
                                      '1', 'A');
-                                // At this point invoices still holds the list loaded by
-                                // invoice_RequestCompleted, and new invoices are added to the end
-                                // of it. The whole list is passed to Save.
+                                // The whole list is passed to Save.
                                 invoices.Add(invoice);
                                 Console.WriteLine(": {0} Unit(s) with R {1}", quantity, invamount);
                                 var unit = new Unit(null, acc.Value.EmployerID,
@@ -458,9 +476,7 @@ namespace mitedex
                 }
             }
 
-            // Raised without a null check, so a handler must be attached to ChartAccountRefresh
-            // before calling getChartOfAccounts.
-            ChartAccountRefresh(null, null);
+            ChartAccountRefresh?.Invoke(null, null);
         }
 
         private static void getSearch_RequestCompleted(object sender, UploadStringCompletedEventArgs e)
@@ -472,8 +488,10 @@ namespace mitedex
         private static void employer_RequestCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             // Employers are linked only when their Reference equals a loaded account number, so
-            // the chart must already be in accounts. Dictionary.Add throws ArgumentException if
-            // two employers map to the same chart entry.
+            // this waits for the chart, and links anew on each load. Dictionary.Add throws
+            // ArgumentException if two employers map to the same chart entry.
+            while (!completed[2]) { System.Threading.Thread.Sleep(100); }
+            employeraccounts.Clear();
             if (accounts.Count > 0 && employer.Employers.Count > 0)
             {
                 foreach (KeyValuePair<ulong, Employer> emp in employer.Employers)
@@ -549,8 +567,7 @@ namespace mitedex
             }
             else
             {
-                // Raised without a null check, so SaveCompleted must be assigned before Save.
-                SaveCompleted("Nothing to save");
+                SaveCompleted?.Invoke("Nothing to save");
             }
         }
 
@@ -561,7 +578,7 @@ namespace mitedex
 
         private static void ledgerinvoicesave_RequestCompleted(object sender, UploadStringCompletedEventArgs e)
         {
-            SaveCompleted(getExisting.Result.RowsInserted.ToString());
+            SaveCompleted?.Invoke(getExisting.Result.RowsInserted.ToString());
         }
 
         private static void saveinvoice_RequestCompleted(object sender, UploadStringCompletedEventArgs e)
@@ -610,7 +627,7 @@ namespace mitedex
             {
                 Console.WriteLine("Invoices: " + invoices.Count);
                 //invoice list returned empty
-                SaveCompleted(getExisting.Result.RowsInserted.ToString());
+                SaveCompleted?.Invoke(getExisting.Result.RowsInserted.ToString());
             }
         }
 
@@ -711,6 +728,9 @@ namespace mitedex
             }
 
             Console.WriteLine("Searching for previous bank records...");
+            // getSearch lives on between calls, so its handler is taken off before it is added again.
+            getSearch.RequestCompleted
+                -= new UploadStringCompletedEventHandler(getSearch_RequestCompleted);
             getSearch.RequestCompleted
                 += new UploadStringCompletedEventHandler(getSearch_RequestCompleted);
             completed[3] = false;

@@ -73,7 +73,7 @@ namespace mitedex
             // On failure the list keeps its earlier content and Result carries the error.
             if (e.Error == null) { banks = Converter.ParseToBank(e.Result); }
             else { operationresult = new OperationResult(0, 0, 0, null, e.Error.Message); }
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Save Completed Event Handler
@@ -81,7 +81,7 @@ namespace mitedex
         {
             if (e.Error == null) { operationresult = Converter.ParseToOperationResult(e.Result); }
             else { operationresult = new OperationResult(0, 0, 0, null, e.Error.Message); }
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Override ToString

@@ -39,7 +39,7 @@ namespace mitedex
         {
             // On failure the list keeps its earlier content.
             if (e.Error == null) { blacklists = Converter.ParseToBlackList(e.Result); }
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Override ToString

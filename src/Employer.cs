@@ -47,7 +47,7 @@ namespace mitedex
         {
             // On failure the dictionary keeps its earlier content.
             if (e.Error == null) { employers = Converter.ParseToEmployer(e.Result).ToDictionary(emp => emp.EmployerID.Value); }
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Override ToString

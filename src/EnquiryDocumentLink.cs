@@ -262,14 +262,14 @@ namespace mitedex
                 enquirydocumentlinks = Converter.ParseToEnquiryDocumentLink(e.Result);
                 // RequestCompleted is raised with null event args in both branches, so listeners
                 // must read Result or EnquiryDocumentLinks.
-                RequestCompleted(sender, null);
+                RequestCompleted?.Invoke(sender, null);
             }
             else
             {
                 // On failure only the error message is kept, with the other arguments zero or
                 // null. The link list keeps its earlier content.
                 operationresult = new OperationResult(0, 0, 0, null, e.Error.Message);
-                RequestCompleted(sender, null);
+                RequestCompleted?.Invoke(sender, null);
             }
         }
 
@@ -280,12 +280,12 @@ namespace mitedex
             {
                 // Save replies are parsed into Result, and the link list is not touched.
                 operationresult = Converter.ParseToOperationResult(e.Result);
-                RequestCompleted(sender, null);
+                RequestCompleted?.Invoke(sender, null);
             }
             else
             {
                 operationresult = new OperationResult(0, 0, 0, null, e.Error.Message);
-                RequestCompleted(sender, null);
+                RequestCompleted?.Invoke(sender, null);
             }
 
         }
@@ -313,12 +313,12 @@ namespace mitedex
             {
                 // Delete replies are parsed into Result, and the link list is not touched.
                 operationresult = Converter.ParseToOperationResult(e.Result);
-                RequestCompleted(sender, null);
+                RequestCompleted?.Invoke(sender, null);
             }
             else
             {
                 operationresult = new OperationResult(0, 0, 0, null, e.Error.Message);
-                RequestCompleted(sender, null);
+                RequestCompleted?.Invoke(sender, null);
             }
 
         }

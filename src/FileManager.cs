@@ -118,7 +118,7 @@ namespace mitedex
             // index.html is created if absent and kept by the loop below. Only the other files are
             // cleared.
             if (!System.IO.File.Exists(index_file))
-                System.IO.File.Create(index_file, 10);
+                System.IO.File.Create(index_file, 10).Close();
 
             DirectoryInfo index_dir = new DirectoryInfo(index_path + "\\" + localAppDataFolder + "\\" + index_directory);
 

@@ -74,13 +74,13 @@ namespace mitedex
         {
             // On failure the list keeps its earlier content.
             if (e.Error == null) { generalledgers = Converter.ParseToGeneralLedger(e.Result); }
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Save Completed Event Handler
         void SaveGeneralLedgerCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Override ToString

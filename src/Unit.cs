@@ -49,7 +49,7 @@ namespace mitedex
         //Save Completed Event Handler
         void SaveUnitCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            RequestCompleted(sender, null);
+            RequestCompleted?.Invoke(sender, null);
         }
 
         //Override ToString

@@ -69,6 +69,8 @@ public class AccountManagerTests
     {
         using (TestServer server = new TestServer())
         {
+            // The employers come in before the chart, and are linked once it is in
+            server.SlowChart();
             string result = InFreshDomain(() => ImportAndSave(() =>
             {
                 foreach (Bank bnk in AccountManager.Unassigned.ToList())
@@ -108,6 +110,7 @@ public class AccountManagerTests
             server.Write("bank",
                 "1\t1000\t20261201\tAcme Trading payment\t250.00\t1250.00\t\t\t\t",
                 "2\t1000\t20261203\tStationery\t-40.00\t1205.00\t\t\t\t");
+            server.SlowChart();
             Assert.Equal(" / Bank charges; Stationery", InFreshDomain(() =>
             {
                 AccountManager.Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statement.csv"), "1000", "20261201", "20261202");
@@ -124,6 +127,7 @@ public class AccountManagerTests
             server.Write("bank",
                 "1\t1000\t20261101\tStationery\t-12.00\t1500.00\t5000\tA\t\t",
                 "2\t1000\t20261102\tCourier\t-30.00\t1470.00\t\t\t\t");
+            server.SlowChart();
             Assert.Equal(" / Courier", InFreshDomain(() =>
             {
                 AccountManager.GetExisting("1000");
@@ -131,6 +135,40 @@ public class AccountManagerTests
                 AccountManager.ManualAssign(AccountManager.Unassigned[0], new ChartOfAccount { AccountNumber = "7777" });
                 Return(Lists());
             }));
+        }
+    }
+
+    [Fact]
+    public void LoadAndSaveAgainInOneSession()
+    {
+        using (TestServer server = new TestServer())
+        {
+            string result = InFreshDomain(() =>
+            {
+                ManualResetEvent imported = new ManualResetEvent(false);
+                AccountManager.ImportComplete += (s, e) => imported.Set();
+                AccountManager.Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statement.csv"), "1000");
+                imported.WaitOne(30000);
+                // GetExisting does not import the statement again
+                AccountManager.GetExisting("1000");
+                string rows = Lists();
+                foreach (Bank bnk in AccountManager.Unassigned.ToList())
+                {
+                    if (bnk.Description != "Bank charges") { AccountManager.ManualAssign(bnk, AccountManager.Accounts[bnk.Description == "Stationery" ? "5000" : "2000"]); }
+                }
+                string saved = Save();
+                AccountManager.GetExisting("1000");
+                string again = Lists();
+                AccountManager.ManualAssign(AccountManager.Unassigned[0], AccountManager.Accounts["5000"]);
+                Return(rows, saved, again, Save());
+            });
+            Assert.Equal(" / Bank charges; Acme Trading payment; Stationery | 3 |  / Bank charges | 0", result);
+            Assert.Equal(new[] { "1 Acme Trading payment 2000 M", "2 Stationery 5000 M", "3 Bank charges 5000 M" }, Columns(server.Rows("bank"), 0, 3, 6, 7));
+            // Account 2000 is left at -50, and Convert.ToInt32(0.5) bills 0 units; invoice 1 is
+            // not posted again
+            Assert.Equal(new[] { "1 200.00", "2 0.00" }, Columns(server.Rows("invoice"), 0, 5));
+            Assert.Equal(new[] { "0", "2" }, Columns(server.Rows("unit"), 4));
+            Assert.Equal(10, server.Rows("generalledger").Length);
         }
     }
 

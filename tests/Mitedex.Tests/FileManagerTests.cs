@@ -42,7 +42,11 @@ public class FileManagerTests
     [Fact]
     public void DeleteTemporaryFilesKeepsIndex()
     {
+        string index = Path.Combine(Folder("tmpDocs"), "index.html");
+        if (File.Exists(index)) { File.Delete(index); }
         FileManager.DeleteTemporaryFiles();
+        // The index it creates is closed again
+        File.Open(index, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         File.WriteAllText(Path.Combine(Folder("tmpDocs"), "letter.pdf"), "x");
         FileManager.DeleteTemporaryFiles();
         Assert.Equal(new[] { "index.html" }, Array.ConvertAll(new DirectoryInfo(Folder("tmpDocs")).GetFiles(), f => f.Name));

@@ -12,6 +12,7 @@ class TestServer : IDisposable
 {
     public readonly string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     readonly DataServer server;
+    DataServer chart;
 
     public TestServer()
     {
@@ -22,6 +23,14 @@ class TestServer : IDisposable
         }
         server = new DataServer(ConfigurationManager.AppSettings["DataServer"], Folder);
         new Thread(server.Serve) { IsBackground = true }.Start();
+    }
+
+    // Holds the chart of accounts' replies back for a second and a half, so that the other tables
+    // come in first
+    public void SlowChart()
+    {
+        chart = new DataServer(ConfigurationManager.AppSettings["DataServer"] + "chartofaccount/", Folder);
+        new Thread(() => { Thread.Sleep(1500); chart.Serve(); }) { IsBackground = true }.Start();
     }
 
     public string[] Rows(string Table)
@@ -38,6 +47,7 @@ class TestServer : IDisposable
     public void Dispose()
     {
         server.Stop();
+        if (chart != null) { chart.Stop(); }
         Directory.Delete(Folder, true);
     }
 }
