@@ -52,13 +52,29 @@ public class AccountManagerTests
         return message;
     }
 
-    // The shipped statement imported through Import(FilePath, BankAccount), then saved
-    static void ImportAndSave(Action Assign)
+    // The shipped statement imported through Import(FilePath, BankAccount)
+    static void Import()
     {
         ManualResetEvent imported = new ManualResetEvent(false);
         AccountManager.ImportComplete += (s, e) => imported.Set();
         AccountManager.Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statement.csv"), "1000");
         imported.WaitOne(30000);
+    }
+
+    // Assigns each unassigned row but Bank charges by hand: Stationery to 5000, the rest to the
+    // employer's 2000
+    static void AssignByHand()
+    {
+        foreach (Bank bnk in AccountManager.Unassigned.ToList())
+        {
+            if (bnk.Description != "Bank charges") { AccountManager.ManualAssign(bnk, AccountManager.Accounts[bnk.Description == "Stationery" ? "5000" : "2000"]); }
+        }
+    }
+
+    // The shipped statement imported, then saved
+    static void ImportAndSave(Action Assign)
+    {
+        Import();
         string rows = Lists();
         Assign();
         Return(rows, Save());
@@ -71,13 +87,7 @@ public class AccountManagerTests
         {
             // The employers come in before the chart, and are linked once it is in
             server.SlowChart();
-            string result = InFreshDomain(() => ImportAndSave(() =>
-            {
-                foreach (Bank bnk in AccountManager.Unassigned.ToList())
-                {
-                    if (bnk.Description != "Bank charges") { AccountManager.ManualAssign(bnk, AccountManager.Accounts[bnk.Description == "Stationery" ? "5000" : "2000"]); }
-                }
-            }));
+            string result = InFreshDomain(() => ImportAndSave(AssignByHand));
             Assert.Equal(" / Bank charges; Acme Trading payment; Stationery | 3", result);
             Assert.Equal(new[] { "1 1000 Acme Trading payment 2000 M", "2 1000 Stationery 5000 M", "3 1000 Bank charges  " }, Columns(server.Rows("bank"), 0, 1, 3, 6, 7));
             // Employer account 2000 sums -250: Convert.ToInt32(2.5) bills 2 units of Rate 100
@@ -145,17 +155,11 @@ public class AccountManagerTests
         {
             string result = InFreshDomain(() =>
             {
-                ManualResetEvent imported = new ManualResetEvent(false);
-                AccountManager.ImportComplete += (s, e) => imported.Set();
-                AccountManager.Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statement.csv"), "1000");
-                imported.WaitOne(30000);
+                Import();
                 // GetExisting does not import the statement again
                 AccountManager.GetExisting("1000");
                 string rows = Lists();
-                foreach (Bank bnk in AccountManager.Unassigned.ToList())
-                {
-                    if (bnk.Description != "Bank charges") { AccountManager.ManualAssign(bnk, AccountManager.Accounts[bnk.Description == "Stationery" ? "5000" : "2000"]); }
-                }
+                AssignByHand();
                 string saved = Save();
                 AccountManager.GetExisting("1000");
                 string again = Lists();
