@@ -348,7 +348,7 @@ namespace mitedex
                                 // 100, 2.5 becomes 2 units billed at 200; with -350, 3.5 becomes 4
                                 // units billed at 400. A Rate of zero throws
                                 // DivideByZeroException.
-                                var quantity = Convert.ToInt32((object)(ivval / acc.Value.Rate));
+                                var quantity = Convert.ToInt32(ivval / acc.Value.Rate);
                                 var invamount = acc.Value.Rate * quantity;
                                 // Each invoice is posted 'A' and referenced to the employer's
                                 // account number, so saveinvoice_RequestCompleted later creates
@@ -363,7 +363,7 @@ namespace mitedex
                                 invoices.Add(invoice);
                                 Console.WriteLine(": {0} Unit(s) with R {1}", quantity, invamount);
                                 var unit = new Unit(null, acc.Value.EmployerID,
-                                    invdate, "Units Bought", (decimal)quantity, 'B');
+                                    invdate, "Units Bought", quantity, 'B');
                                 units.Add(unit);
                             }
                         }
@@ -540,10 +540,10 @@ namespace mitedex
                     // insertkey. Rows that already have a BankID keep it.
                     if (entry.BankID == null)
                     {
-                        bool hasaccref = entry.AccountReference != "" ? true : false;
+                        bool hasaccref = entry.AccountReference != "";
                         // Rows posted as anything other than 'A' or 'M', or with an empty
                         // reference, are saved but get no ledger lines.
-                        bool isposted = (entry.Posted == 'A' || entry.Posted == 'M') ? true : false;
+                        bool isposted = entry.Posted == 'A' || entry.Posted == 'M';
                         if (hasaccref && isposted)
                         {
                             CreateLedgerEntries(entry, insertkey);
@@ -552,8 +552,8 @@ namespace mitedex
                     }
                     else
                     {
-                        bool hasaccref = entry.AccountReference != "" ? true : false;
-                        bool isposted = (entry.Posted == 'A' || entry.Posted == 'M') ? true : false;
+                        bool hasaccref = entry.AccountReference != "";
+                        bool isposted = entry.Posted == 'A' || entry.Posted == 'M';
                         if (hasaccref && isposted)
                         {
                             CreateLedgerEntries(entry);
@@ -596,8 +596,8 @@ namespace mitedex
                 {
                     if (entry.InvoiceID == null)
                     {
-                        bool hasaccref = entry.Reference != "" ? true : false;
-                        bool isposted = (entry.Posted == 'A' || entry.Posted == 'M') ? true : false;
+                        bool hasaccref = entry.Reference != "";
+                        bool isposted = entry.Posted == 'A' || entry.Posted == 'M';
 
                         if (hasaccref && isposted)
                         {
@@ -607,8 +607,8 @@ namespace mitedex
                     }
                     else
                     {
-                        bool hasaccref = entry.Reference != "" ? true : false;
-                        bool isposted = (entry.Posted == 'A' || entry.Posted == 'M') ? true : false;
+                        bool hasaccref = entry.Reference != "";
+                        bool isposted = entry.Posted == 'A' || entry.Posted == 'M';
 
                         if (hasaccref && isposted)
                         {
@@ -635,13 +635,13 @@ namespace mitedex
         {
             if (Bank.Posted == 'A' || Bank.Posted == 'M')
             {
-                if ((Bank.BankID != null))
+                if (Bank.BankID != null)
                 {
                     // Every posted row produces two lines that net to zero. For an Amount of 500,
                     // the matched account gets -500 and the bank's own account gets +500.
                     GeneralLedger GenLeg =
                         new GeneralLedger(null, Bank.BookDate, Bank.AccountReference, Bank.Description,
-                            new decimal(-1) * Bank.Amount, account.AccountType, Bank.BankID);
+                            -1m * Bank.Amount, account.AccountType, Bank.BankID);
                     GeneralLedger GenLeg2 =
                         new GeneralLedger(null, Bank.BookDate,
                             account.AccountNumber, Bank.Description, Bank.Amount, account.AccountType,
@@ -656,14 +656,14 @@ namespace mitedex
         {
             if (Invoice.Posted == 'A' || Invoice.Posted == 'M')
             {
-                if ((Invoice.InvoiceID != null))
+                if (Invoice.InvoiceID != null)
                 {
                     // The invoice number line takes the negated amount and the employer reference
                     // takes the positive one. For an Amount of 200, that gives -200 and +200.
                     GeneralLedger GenLeg =
                         new GeneralLedger(null, Invoice.InvoiceDate, "Invoice #" + Invoice.InvoiceID.ToString(),
                             Invoice.Description,
-                            new decimal(-1) * Invoice.Amount, account.AccountType, Invoice.InvoiceID);
+                            -1m * Invoice.Amount, account.AccountType, Invoice.InvoiceID);
                     GeneralLedger GenLeg2 =
                         new GeneralLedger(null, Invoice.InvoiceDate,
                             Invoice.Reference, Invoice.Description, Invoice.Amount, account.AccountType,
@@ -677,12 +677,12 @@ namespace mitedex
         {
             if (Invoice.Posted == 'A' || Invoice.Posted == 'M')
             {
-                if ((InsertID != null))
+                if (InsertID != null)
                 {
                     GeneralLedger GenLeg =
                         new GeneralLedger(null, Invoice.InvoiceDate, "Invoice #" + InsertID.ToString(),
                             Invoice.Description,
-                            new decimal(-1) * Invoice.Amount, account.AccountType, InsertID);
+                            -1m * Invoice.Amount, account.AccountType, InsertID);
                     GeneralLedger GenLeg2 =
                         new GeneralLedger(null, Invoice.InvoiceDate,
                             Invoice.Reference, Invoice.Description, Invoice.Amount, account.AccountType,
@@ -696,11 +696,11 @@ namespace mitedex
         {
             if (Bank.Posted == 'A' || Bank.Posted == 'M')
             {
-                if ((InsertID != null))
+                if (InsertID != null)
                 {
                     GeneralLedger GenLeg =
                         new GeneralLedger(null, Bank.BookDate, Bank.AccountReference, Bank.Description,
-                            new decimal(-1) * Bank.Amount, null, InsertID);
+                            -1m * Bank.Amount, null, InsertID);
                     GeneralLedger GenLeg2 =
                         new GeneralLedger(null, Bank.BookDate,
                             account.AccountNumber, Bank.Description, Bank.Amount, null,
