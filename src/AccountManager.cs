@@ -124,7 +124,7 @@ namespace mitedex
             if (AssignBankAccount(BankAccount))
             {
                 Console.WriteLine("Bank Account {0} assigned.", BankAccount);
-                List<Bank> Thresults = new List<Bank>();
+                List<Bank> Unposted = new List<Bank>();
                 // Keeps only rows that have no account reference and are not posted 'A' or 'M'.
                 // That leaves the rows still waiting for an account.
                 if (existing.Count > 0)
@@ -133,12 +133,12 @@ namespace mitedex
                         if (bnk.AccountReference == "" 
                             && (bnk.Posted != 'A' && bnk.Posted != 'M'))
                         {
-                            Thresults.Add(bnk);
+                            Unposted.Add(bnk);
                         }
                     }
                 }
 
-                Assign(Thresults);
+                Assign(Unposted);
             }
         }
 
