@@ -62,25 +62,25 @@ namespace mitedex
         public static void DeleteTemporaryLogo()
         {
             string localAppDataFolder = "BeltaroDisciplinary"  ;
-            string index_directory = "tmpLogo";
+            string logo_directory = "tmpLogo";
             // Each folder level is created if absent, so GetFiles below finds a folder even on a
             // first run.
-            string index_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).ToString();
+            string appdata_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-            if (!Directory.Exists(index_path))
-                Directory.CreateDirectory(index_path);
+            if (!Directory.Exists(appdata_path))
+                Directory.CreateDirectory(appdata_path);
 
-            if (!Directory.Exists(index_path + "\\" + localAppDataFolder))
-                Directory.CreateDirectory(index_path + "\\" + localAppDataFolder);
+            if (!Directory.Exists(appdata_path + "\\" + localAppDataFolder))
+                Directory.CreateDirectory(appdata_path + "\\" + localAppDataFolder);
 
-            if (!Directory.Exists(index_path + "\\" + localAppDataFolder + "\\" + index_directory))
-                Directory.CreateDirectory(index_path + "\\" + localAppDataFolder + "\\" + index_directory);
+            if (!Directory.Exists(appdata_path + "\\" + localAppDataFolder + "\\" + logo_directory))
+                Directory.CreateDirectory(appdata_path + "\\" + localAppDataFolder + "\\" + logo_directory);
 
-            DirectoryInfo index_dir = new DirectoryInfo(index_path + "\\" + localAppDataFolder + "\\" + index_directory);
+            DirectoryInfo logo_dir = new DirectoryInfo(appdata_path + "\\" + localAppDataFolder + "\\" + logo_directory);
 
             // A file that cannot be deleted is logged and skipped, and the loop goes on with the
             // rest.
-            foreach (FileInfo file in index_dir.GetFiles())
+            foreach (FileInfo file in logo_dir.GetFiles())
             {
                 try
                 {
@@ -102,25 +102,25 @@ namespace mitedex
 
             string localAppDataFolder = "BeltaroDisciplinary";
             string index_directory = "tmpDocs";
-            string index_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).ToString();
-            string index_file = index_path + "\\" + localAppDataFolder + "\\" + index_directory + "\\" + "index.html";
+            string appdata_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string index_file = appdata_path + "\\" + localAppDataFolder + "\\" + index_directory + "\\" + "index.html";
 
 
-            if (!Directory.Exists(index_path))
-                Directory.CreateDirectory(index_path);
+            if (!Directory.Exists(appdata_path))
+                Directory.CreateDirectory(appdata_path);
 
-            if (!Directory.Exists(index_path + "\\" + localAppDataFolder))
-                Directory.CreateDirectory(index_path + "\\" + localAppDataFolder);
+            if (!Directory.Exists(appdata_path + "\\" + localAppDataFolder))
+                Directory.CreateDirectory(appdata_path + "\\" + localAppDataFolder);
 
-            if (!Directory.Exists(index_path + "\\" + localAppDataFolder + "\\" + index_directory))
-                Directory.CreateDirectory(index_path + "\\" + localAppDataFolder + "\\" + index_directory);
+            if (!Directory.Exists(appdata_path + "\\" + localAppDataFolder + "\\" + index_directory))
+                Directory.CreateDirectory(appdata_path + "\\" + localAppDataFolder + "\\" + index_directory);
 
             // index.html is created if absent and kept by the loop below. Only the other files are
             // cleared.
             if (!System.IO.File.Exists(index_file))
                 System.IO.File.Create(index_file, 10).Close();
 
-            DirectoryInfo index_dir = new DirectoryInfo(index_path + "\\" + localAppDataFolder + "\\" + index_directory);
+            DirectoryInfo index_dir = new DirectoryInfo(appdata_path + "\\" + localAppDataFolder + "\\" + index_directory);
 
             foreach (FileInfo file in index_dir.GetFiles())
             {
